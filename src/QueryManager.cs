@@ -643,16 +643,14 @@ namespace NQueryManager
                                 if (i == segmentsize)
                                 {
                                     i = 0;
-                                    if (GetChank(chankList)) { break; } else { chankList = new List<object[]>(segmentsize); }
+                                    if (GetChank(chankList)) { QueryCompletionResult(QueryResult.Cancelled); return; } else { chankList = new List<object[]>(segmentsize); }
                                 }
                             }
                             if (i > 0)
                             {
                                 GetChank(chankList);
-                                QueryCompletionResult(QueryResult.Completed);
                             }
-                            else
-                                QueryCompletionResult(QueryResult.Cancelled);
+                            QueryCompletionResult(QueryResult.Completed);
                         }
                     }
                 }
@@ -753,9 +751,10 @@ namespace NQueryManager
                     {
                         using (DbDataReader reader = dbCommand.ExecuteReader())
                         {
-                            for (int i = 0; reader.Read(); i++)
+                            while (reader.Read())
                             {
-                                ls.Add(new KeyValue<K,V>() { Key = (K)Convert.ChangeType(reader.GetName(i), typeof(K)), Value = (V)Convert.ChangeType(reader.GetValue(i), typeof(V)) });
+                                for (int i = 0; i < reader.FieldCount; i++)
+                                    ls.Add(new KeyValue<K,V>() { Key = (K)Convert.ChangeType(reader.GetName(i), typeof(K)), Value = (V)Convert.ChangeType(reader.GetValue(i), typeof(V)) });
                             }
                             Rows = ls.Count;
                         }
@@ -1008,8 +1007,8 @@ namespace NQueryManager
                                 par.Value = p.Value;
                                 dbCommand.Parameters.Add(par);
                             }
-                            value = dbCommand.ExecuteNonQuery();
                         }
+                        value = dbCommand.ExecuteNonQuery();
                     }
                 }
             }
