@@ -420,6 +420,7 @@ namespace NQueryManager
         public List<object> GetSingleRow(string query)
         {
             sqlCommand = query;
+            outColumns = -1;
             return GetSingleRow();
         }
 

@@ -128,6 +128,8 @@ namespace NQueryManager.Tests
             Assert.Equal(new object[] { "B-4", 7 }, qm.GetSingleRow(query, 2));
             Assert.Equal(new Dictionary<string, object> { { "code", "B-4" }, { "qty", 7 } }, qm.GetSingleRowWithName());
             Assert.Equal(new object[] { "B-4", 7, 1.5m }, qm.GetSingleRow(query, 5));
+            Assert.Equal("B-4", qm.GetFirstValueOfRowGen<string>(query));
+            Assert.Equal(new object[] { "B-4", 7, 1.5m }, qm.GetSingleRow(query));
         }
 
         [Fact]
