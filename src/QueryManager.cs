@@ -247,10 +247,10 @@ namespace NQueryManager
         {
             _dbProvider = dbprovider;
             _connectionString = connectionstring;
-            objexception.logError = enableerrorlogging;
+            EnableErrorLogging = enableerrorlogging;
             if (enableerrorlogging)
             {
-                objexception.AddLoggerList(logger);
+                Logger = logger;
             }
         }
 
