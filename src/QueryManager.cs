@@ -1175,22 +1175,20 @@ namespace NQueryManager
                     using (DbCommand dbCommand = GetCommand(dbConnection))
                     {
                         dbCommand.Transaction = trans;
-                        int counter = 0;
                         try
                         {
                             foreach (string query in Queries)
                             {
                                 dbCommand.CommandText = query;
                                 dbCommand.ExecuteNonQuery();
-                                counter++;
                             }
                             trans.Commit();
                             retval = true;
                         }
                         catch (Exception ex)
                         {
+                            WriteLog(ex, NLogger.ErrorType.Database, NLogger.ErrorSeverity.Critical, dbCommand.CommandText);
                             trans.Rollback();
-                            WriteLog(ex, NLogger.ErrorType.Database, NLogger.ErrorSeverity.Critical, Queries[counter]);
                             ExceptionOccure = true;
                         }
                     }
