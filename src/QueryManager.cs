@@ -1208,7 +1208,7 @@ namespace NQueryManager
         private void WriteLog(Exception e, NLogger.ErrorType errortype, NLogger.ErrorSeverity errorSeverity, string custommessage)
         {
             Error = true;
-            ErrorMessage = e == null ? "" : e.Message; ;
+            ErrorMessage = e == null ? "" : e.Message;
             objexception.LogError(e, errortype, errorSeverity, custommessage);
         }
         #endregion
