@@ -1037,8 +1037,7 @@ namespace NQueryManager
             sqlCommand = query;
             this.outColumns = 1;
 
-            List<object> ls = new List<object>();
-            ls = this.GetSingleRow();
+            List<object> ls = this.GetSingleRow();
 
             if (ls.Count > 0) retval = (T)Convert.ChangeType(ls[0], typeof(T));
             return retval;
@@ -1056,11 +1055,10 @@ namespace NQueryManager
         /// </summary>
         public int GetFirst2ValuesOfRowGen<T, E>(string query, ref T val1, ref E val2)
         {
-            List<object> ls = new List<object>();
             sqlCommand = query;
             this.outColumns = 2;
 
-            ls = this.GetSingleRow();
+            List<object> ls = this.GetSingleRow();
             if (ls.Count != 0)
             {
                 val1 = (T)Convert.ChangeType(ls[0], typeof(T));
@@ -1083,11 +1081,10 @@ namespace NQueryManager
         /// </summary>
         public int GetFirst3ValuesOfRowGen<T, E, K>(string query, ref T val1, ref E val2, ref K val3)
         {
-            List<object> ls = new List<object>();
             sqlCommand = query;
             this.outColumns = 3;
 
-            ls = this.GetSingleRow();
+            List<object> ls = this.GetSingleRow();
             if (ls.Count != 0)
             {
                 val1 = (T)Convert.ChangeType(ls[0], typeof(T));
@@ -1112,11 +1109,10 @@ namespace NQueryManager
         /// </summary>
         public int GetFirst4ValuesOfRowGen<T, E, K, F>(string query, ref T val1, ref E val2, ref K val3, ref F val4)
         {
-            List<object> ls = new List<object>();
             sqlCommand = query;
             this.outColumns = 4;
 
-            ls = this.GetSingleRow();
+            List<object> ls = this.GetSingleRow();
             if (ls.Count != 0)
             {
                 val1 = (T)Convert.ChangeType(ls[0], typeof(T));
@@ -1143,11 +1139,10 @@ namespace NQueryManager
         /// </summary>
         public int GetFirst5ValuesOfRowGen<T, E, K, F, G>(string query, ref T val1, ref E val2, ref K val3, ref F val4, ref G val5)
         {
-            List<object> ls = new List<object>();
             sqlCommand = query;
             this.outColumns = 5;
 
-            ls = this.GetSingleRow();
+            List<object> ls = this.GetSingleRow();
             if (ls.Count != 0)
             {
                 val1 = (T)Convert.ChangeType(ls[0], typeof(T));
